@@ -18,5 +18,16 @@ namespace Cobra.ChangeSQLAuthentication.Properties {
                 return defaultInstance;
             }
         }
+        
+        /// <summary>
+        ///   The address that the SQL Server Browser is asked at for the server list.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string SQLBrowserAddress {
+            get {
+                return ((string)(this["SQLBrowserAddress"]));
+            }
+        }
     }
 }
