@@ -1,3 +1,4 @@
+using System;
 using System.Data.SqlClient;
 using Cobra.UpsizeLib.Helpers;
 
@@ -27,7 +28,7 @@ namespace Cobra.UpsizeLib
           return true;
         }
       }
-      catch (SqlException)
+      catch (Exception)
       {
         return false;
       }
