@@ -40,11 +40,9 @@ kdb5_util create -s -r $realm -P "$(head -c 12 /dev/urandom | base64)" >/dev/nul
 password=$(head -c 12 /dev/urandom | base64)
 kadmin.local -q "addprinc -pw $password windowsuser" >/dev/null 2>&1
 # SqlClient asks for MSSQLSvc/<host>:<port> or, for host\instance, MSSQLSvc/<host>:<instance>, in
-# lower case.
-for host in $(printf '%s\n' localhost "$(hostname)" "$(hostname -f)" | tr A-Z a-z | sort -u); do
-  for service in 1433 sqlexpress; do
-    kadmin.local -q "addprinc -randkey MSSQLSvc/$host:$service" >/dev/null 2>&1
-  done
+# lower case; the SQL Server stand-in listens on loopback only.
+for service in 1433 sqlexpress; do
+  kadmin.local -q "addprinc -randkey MSSQLSvc/localhost:$service" >/dev/null 2>&1
 done
 krb5kdc -n -P "$dir/kdc.pid" 2>/dev/null &
 pids+=($!)

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
-using System.Net;
 using System.ServiceProcess;
 using Cobra.ChangeSQLAuthentication.Helper;
 using Cobra.Common;
@@ -25,7 +24,7 @@ namespace Cobra.ChangeSQLAuthentication.Tests
     {
       using (new SqlServerStandIn())
       {
-        Assert.Equal(new[] { Dns.GetHostName() + @"\SQLEXPRESS" }, SQLServerEnumerator.GetAvailableSqlServers());
+        Assert.Equal(new[] { SqlServerStandIn.Name }, SQLServerEnumerator.GetAvailableSqlServers());
       }
       Assert.Empty(SQLServerEnumerator.GetAvailableSqlServers());
     }

@@ -132,10 +132,12 @@ namespace DevExpress.XtraEditors
 
   /// <summary>
   /// Editable text with a drop-down button; pressing the button raises ButtonPressed before the
-  /// list opens.
+  /// list opens. ShowPopup opens the list without it.
   /// </summary>
   public class ComboBoxEdit : ComboBox
   {
+    private bool showingPopup;
+
     public ComboBoxEdit()
     {
       Properties = new RepositoryItemComboBox(this);
@@ -149,12 +151,14 @@ namespace DevExpress.XtraEditors
 
     public void ShowPopup()
     {
+      showingPopup = true;
       DroppedDown = true;
+      showingPopup = false;
     }
 
     protected override void OnDropDown(EventArgs e)
     {
-      if (ButtonPressed != null)
+      if (ButtonPressed != null && !showingPopup)
         ButtonPressed(this, new ButtonPressedEventArgs());
       base.OnDropDown(e);
     }

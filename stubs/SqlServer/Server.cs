@@ -49,7 +49,8 @@ namespace SqlServerStandIn
 
     /// <summary>
     /// SSRP: CLNT_BCAST_EX (2) and CLNT_UCAST_EX (3) ask for all instances, CLNT_UCAST_INST (4)
-    /// for one by name; SVR_RESP (5) answers.
+    /// for one by name; SVR_RESP (5) answers. The server names itself localhost, the only name it
+    /// can be reached at.
     /// </summary>
     private static void Browse(UdpClient browser, int port)
     {
@@ -60,7 +61,7 @@ namespace SqlServerStandIn
         string name = request.Length > 1 ? Encoding.ASCII.GetString(request, 1, request.Length - 1).TrimEnd('\0') : string.Empty;
         if (request[0] == 2 || request[0] == 3 || (request[0] == 4 && name.Equals(InstanceName, StringComparison.OrdinalIgnoreCase)))
         {
-          byte[] text = Encoding.ASCII.GetBytes(string.Format("ServerName;{0};InstanceName;{1};IsClustered;No;Version;15.0.2000.5;tcp;{2};;", Dns.GetHostName(), InstanceName, port));
+          byte[] text = Encoding.ASCII.GetBytes(string.Format("ServerName;localhost;InstanceName;{0};IsClustered;No;Version;15.0.2000.5;tcp;{1};;", InstanceName, port));
           var answer = new byte[] { 5, (byte)text.Length, (byte)(text.Length >> 8) }.Concat(text).ToArray();
           browser.Send(answer, answer.Length, client);
           Log("browser answered {0} for {1}", client, request[0] == 4 ? name : "all instances");
