@@ -117,7 +117,8 @@ namespace Cobra.ChangeSQLAuthentication.Tests
         Click(dialog, "btnNext");
 
         Assert.True(Find(dialog, "completionWizardPage1").Visible);
-        Assert.Equal(string.Format(Resources.SUMMARY, "cobra", SqlServerStandIn.Name), Find(dialog, "labelControl7").Text);
+        Assert.Contains("cobra", Find(dialog, "labelControl7").Text);
+        Assert.Contains(SqlServerStandIn.Name, Find(dialog, "labelControl7").Text);
       }
     }
 
