@@ -152,12 +152,10 @@ namespace SqlServerStandIn
     }
 
     /// <summary>
-    /// IS_SRVROLEMEMBER: 1 or 0, NULL for a role that is not a server role.
+    /// IS_SRVROLEMEMBER: 1 or 0, NULL for a role that is not a fixed server role.
     /// </summary>
     private static int? IsMember(Session session, object role)
     {
-      if (Key(role as string) == "PUBLIC")
-        return 1;
       if (!FixedRoles.Any(r => Key(r) == Key(role as string)))
         return null;
       return session.Roles.Contains(FixedRole((string)role)) ? 1 : 0;
@@ -176,10 +174,10 @@ namespace SqlServerStandIn
         case "SP_ADDSRVROLEMEMBER":
           string role = FixedRole(argument(1));
           Session login;
-          if (!logins.TryGetValue(Key(argument(0)), out login) && Key(argument(0)) != Key(windowsLogin.Name))
+          if (!logins.TryGetValue(Key(argument(0)), out login))
             throw new SqlServerError(15007, 16, "'{0}' is not a valid login or you do not have permission.", argument(0));
-          (login ?? windowsLogin).Roles.Add(role);
-          Server.Log("login {0} is now member of the server roles {1}", (login ?? windowsLogin).Name, string.Join(", ", (login ?? windowsLogin).Roles));
+          login.Roles.Add(role);
+          Server.Log("login {0} is now member of the server roles {1}", login.Name, string.Join(", ", login.Roles));
           break;
         case "XP_INSTANCE_REGWRITE":
           if (Key(argument(1)) != Key(@"Software\Microsoft\MSSQLServer\MSSQLServer") || Key(argument(2)) != "LOGINMODE")
@@ -194,8 +192,8 @@ namespace SqlServerStandIn
 
     /// <summary>
     /// Runs statement text: IF EXISTS (SELECT .. FROM sys.sql_logins WHERE name = ..), BEGIN ..
-    /// END, CREATE LOGIN [..] WITH PASSWORD = '..', DROP LOGIN [..], SELECT
-    /// IS_SRVROLEMEMBER(..) and EXEC of a procedure with its arguments.
+    /// END, CREATE LOGIN [..] WITH PASSWORD = '..', DROP LOGIN [..] and SELECT
+    /// IS_SRVROLEMEMBER(..).
     /// </summary>
     private class Script
     {
@@ -285,13 +283,7 @@ namespace SqlServerStandIn
             Expect("FROM", "sys", ".", "sql_logins", "WHERE", "name", "=");
             string login = Value() as string;
             Expect(")");
-            bool exists = engine.logins.ContainsKey(Key(login));
-            Statement(run && exists);
-            if (Peek() == "ELSE")
-            {
-              Next();
-              Statement(run && !exists);
-            }
+            Statement(run && engine.logins.ContainsKey(Key(login)));
             return;
           case "DROP":
             Expect("LOGIN");
@@ -316,26 +308,6 @@ namespace SqlServerStandIn
               reply.IntResult(IsMember(session, role));
               reply.Done(doneToken, 0x11, 0xC1, 1);
             }
-            return;
-          case "EXEC":
-          case "EXECUTE":
-            string procedure = Name();
-            while (Peek() == ".")
-            {
-              Next();
-              if (Peek() != ".")
-                procedure = Name();
-            }
-            var arguments = new List<object>();
-            while (Peek() != string.Empty && Peek() != ";")
-            {
-              arguments.Add(Value());
-              if (Peek() != ",")
-                break;
-              Next();
-            }
-            if (run)
-              engine.RunProcedure(procedure, arguments);
             return;
           default:
             throw new SqlServerError(50000, 16, "The SQL Server stand-in does not know the statement at '{0}'.", word);

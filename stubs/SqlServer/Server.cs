@@ -75,7 +75,7 @@ namespace SqlServerStandIn
   /// </summary>
   internal class Connection
   {
-    private const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06;
+    private const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03;
     private readonly TcpClient client;
     private readonly Stream stream;
     private readonly Engine engine;
@@ -103,8 +103,6 @@ namespace SqlServerStandIn
               reply.PreLoginAnswer();
             else if (type == Login7)
               session = engine.SignIn(new LoginRecord(message), reply);
-            else if (type == Attention)
-              reply.Done(0xFD, 0x20, 0, 0);
             else if (session != null && (type == SqlBatch || type == Rpc))
               engine.Execute(session, type == Rpc ? ReadRpc(message) : ReadBatch(message), type == Rpc, reply);
             else
@@ -114,8 +112,9 @@ namespace SqlServerStandIn
               return;
           }
         }
-        catch (IOException)
+        catch (Exception error)
         {
+          Server.Log("connection closed: {0}", error.Message);
         }
       }
     }
@@ -197,28 +196,29 @@ namespace SqlServerStandIn
     private static object ReadValue(BinaryReader reader)
     {
       byte type = reader.ReadByte();
+      // INTN as SqlClient sends an int: its length 4, then the value.
       if (type == 0x26)
       {
         reader.ReadByte();
-        int length = reader.ReadByte();
-        return length == 0 ? null : length == 8 ? reader.ReadInt64() : length == 4 ? reader.ReadInt32() : length == 2 ? reader.ReadInt16() : (object)(int)reader.ReadByte();
+        return reader.ReadByte() == 0 ? null : (object)reader.ReadInt32();
       }
-      if (type != 0xE7 && type != 0xEF && type != 0xA7 && type != 0xAF)
+      // NVARCHAR as SqlClient sends a string: its size, collation, then the value (PLP when the
+      // size is 0xFFFF, that is nvarchar(max)).
+      if (type != 0xE7)
         throw new NotSupportedException(string.Format("The stand-in does not read parameters of TDS type 0x{0:X2}.", type));
-      Encoding encoding = type == 0xE7 || type == 0xEF ? Encoding.Unicode : Encoding.GetEncoding(1252);
       int maxLength = reader.ReadUInt16();
       reader.ReadBytes(5);
       if (maxLength != 0xFFFF)
       {
         int length = reader.ReadUInt16();
-        return length == 0xFFFF ? null : encoding.GetString(reader.ReadBytes(length));
+        return length == 0xFFFF ? null : Encoding.Unicode.GetString(reader.ReadBytes(length));
       }
       if (reader.ReadUInt64() == ulong.MaxValue)
         return null;
       var value = new MemoryStream();
       for (int chunk = reader.ReadInt32(); chunk > 0; chunk = reader.ReadInt32())
         value.Write(reader.ReadBytes(chunk), 0, chunk);
-      return encoding.GetString(value.ToArray());
+      return Encoding.Unicode.GetString(value.ToArray());
     }
   }
 
