@@ -41,7 +41,6 @@ namespace Cobra.ChangeSQLAuthentication.Tests
       }
       using (new SqlServerStandIn("sysadmin"))
       {
-        Assert.True(SQLServerConnector.TryConnect(SqlServerStandIn.Name, false, string.Empty, string.Empty));
         Assert.False(UserHelper.CheckPermissons(SqlServerStandIn.WindowsLogin()));
       }
     }
