@@ -706,7 +706,7 @@ namespace Cobra.ChangeSQLAuthentication
                     return;
                 }
 
-                this.Cursor = Cursors.Default;
+                this.Cursor = Cursors.WaitCursor;
 
                 // The login is created before its roles are granted. If any call throws, the
                 // button stays enabled and Next stays blocked. Steps already done are not undone
