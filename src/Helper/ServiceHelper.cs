@@ -19,22 +19,25 @@ namespace Cobra.ChangeSQLAuthentication.Helper
 
       foreach (ServiceController service in services)
       {
-        // Only the default express instance name is matched; the server argument does not pick the
-        // service.
-        if (service.ServiceName.Equals("MSSQL$SQLEXPRESS"))
+        using (service)
         {
-          // Stop errors are ignored so the service still gets started, for instance when it was
-          // already stopped. Each wait is limited to one minute.
-          try
+          // Only the default express instance name is matched; the server argument does not pick the
+          // service.
+          if (service.ServiceName.Equals("MSSQL$SQLEXPRESS"))
           {
-            service.Stop();
-            service.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 1, 0));
+            // Stop errors are ignored so the service still gets started, for instance when it was
+            // already stopped. Each wait is limited to one minute.
+            try
+            {
+              service.Stop();
+              service.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 1, 0));
+            }
+            catch (Exception )
+            {
+            }
+            service.Start();
+            service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 1, 0));
           }
-          catch (Exception )
-          {
-          }
-          service.Start();
-          service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 1, 0));
         }
       }
     }

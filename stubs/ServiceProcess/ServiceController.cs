@@ -17,7 +17,7 @@ namespace System.ServiceProcess
     Running = 4
   }
 
-  public class ServiceController
+  public class ServiceController : System.ComponentModel.Component
   {
     private static readonly Dictionary<string, ServiceControllerStatus> States =
       (Environment.GetEnvironmentVariable("STANDIN_SERVICES") ?? string.Empty)
