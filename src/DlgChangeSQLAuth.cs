@@ -649,7 +649,7 @@ namespace Cobra.ChangeSQLAuthentication
                 {
                     this.Cursor = Cursors.WaitCursor;
 
-                    List<string> list = SQLServerEnumerator.GetAvailableSqlServers(); ;
+                    List<string> list = SQLServerEnumerator.GetAvailableSqlServers();
                     if (list != null)
                     {
                         foreach (string item in list)
